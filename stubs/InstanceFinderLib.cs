@@ -35,7 +35,7 @@ namespace Com.HP.IPG.InstanceFinderLib
             string listPath = Path.Combine(Preferences.Folder, "ClientDevices.txt");
             Uri listUri = new Uri(Path.GetFullPath(listPath));
             List<ClientDevice> devices = new List<ClientDevice>();
-            foreach (string line in File.ReadAllLines(listPath).Where(l => l.Trim().Length > 0))
+            foreach (string line in File.ReadAllLines(listPath))
             {
                 string[] fields = (line + "\t\t").Split('\t');
                 string address = fields[2].Trim();

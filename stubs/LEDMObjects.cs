@@ -3,7 +3,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Xml;
 using System.Xml.Linq;
 using Com.HP.App.HPToolkit.HPDevice;
 using Com.HP.IPG.InstanceFinderLib;
@@ -33,15 +32,7 @@ namespace Com.HP.HPXML.DD.LEDMObjects
                 throw new InvalidOperationException(_device.FriendlyName + " is not connected");
             }
             string treeName = treeType.Name.Substring("hpLedm".Length);
-            XElement root;
-            try
-            {
-                root = XDocument.Parse(_service.GetLedmTree(_device, treeName)).Root;
-            }
-            catch (XmlException e)
-            {
-                throw new InvalidDataException("The " + treeName + " tree is not XML: " + e.Message, e);
-            }
+            XElement root = XDocument.Parse(_service.GetLedmTree(_device, treeName)).Root;
             if (root.Name.LocalName != treeName)
             {
                 throw new InvalidDataException("Expected the " + treeName + " tree, read " + root.Name.LocalName);

@@ -18,7 +18,7 @@ public class LJDxpHelperTests : IDisposable
 
         public IEnumerable<ClientDevice> EnumerateClientDevices()
         {
-            return new[] { new ClientDevice { FriendlyName = "Injected", DriverName = "", Address = Address } };
+            return new[] { new ClientDevice { FriendlyName = "Injected", Address = Address } };
         }
     }
 
