@@ -357,13 +357,13 @@ namespace Com.HP.IPG.LJDxpHelper
                 // The "fallback" is the IMF.
                 if (_drivername.Length <= 0)
                 {
-                    _device = GetDevice(_friendlyName, false, string.Empty, ecd, hsc);
+                    _device = GetDevice(_friendlyName, true, string.Empty, ecd, hsc);
                 }
                 else
                 {
                     // We need to avoid the use of the IMF which would result in the UI selecting the "first" 
                     // device in the fallback list; we know we have a valid device.
-                    _device = GetDevice(_friendlyName, true, _drivername, ecd, hsc);
+                    _device = GetDevice(_friendlyName, false, _drivername, ecd, hsc);
                 }
             }
 

@@ -66,7 +66,7 @@ namespace Com.HP.IPG.InstanceFinderLib
 
     /// <summary>
     /// Selects the installed printer with the given friendly name or, when none has it and
-    /// useFallback is true, the first with the given driver name.
+    /// useFallback is true, the first printer in the list. The driver name is not used here.
     /// </summary>
     public class DeviceList
     {
@@ -77,12 +77,11 @@ namespace Com.HP.IPG.InstanceFinderLib
             SelectedDevice = devices.FirstOrDefault(d => d.FriendlyName == friendlyName);
             if ((SelectedDevice == null) && useFallback)
             {
-                SelectedDevice = devices.FirstOrDefault(d => d.DriverName == drivername);
+                SelectedDevice = devices.FirstOrDefault();
             }
             if (SelectedDevice == null)
             {
-                HPDebug.DebugOutput.WriteLine("DeviceList: no installed printer is named {0}{1}", 1, friendlyName,
-                    useFallback ? " or uses the driver " + drivername : "");
+                HPDebug.DebugOutput.WriteLine("DeviceList: no installed printer is named {0}", 1, friendlyName);
             }
         }
 

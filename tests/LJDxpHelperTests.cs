@@ -62,11 +62,11 @@ public class LJDxpHelperTests : IDisposable
     }
 
     [Fact]
-    public void DriverNameFindsPrinterOnlyWithProd()
+    public void UnlistedPrinterFallsBackToFirstOnlyWithoutProd()
     {
         Assert.Equal(Url + "Color%20MFP%20M575&Printer_SKU=CD644A",
-            Launch(new LJDxpHelper(), "/prfn", "Unlisted", "/prod", "M575 PCL 6", "/LaunchSureSupply"));
-        Assert.Equal("", Launch(new LJDxpHelper(), "/prfn", "Unlisted", "/LaunchSureSupply"));
+            Launch(new LJDxpHelper(), "/prfn", "Unlisted", "/LaunchSureSupply"));
+        Assert.Equal("", Launch(new LJDxpHelper(), "/prfn", "Unlisted", "/prod", "M575 PCL 6", "/LaunchSureSupply"));
     }
 
     [Fact]
@@ -79,7 +79,7 @@ public class LJDxpHelperTests : IDisposable
     public void MockModelGivesModelOnlyUrlForUnlistedPrinter()
     {
         LJDxpHelper helper = new LJDxpHelper { usingMock = true, Model = "Color MFP M575" };
-        Assert.Equal(Url + "Color%20MFP%20M575", Launch(helper, "/prfn", "Unlisted", "/LaunchSureSupply"));
+        Assert.Equal(Url + "Color%20MFP%20M575", Launch(helper, "/prfn", "Unlisted", "/prod", "X", "/LaunchSureSupply"));
     }
 
     [Fact]
@@ -95,7 +95,7 @@ public class LJDxpHelperTests : IDisposable
     {
         LJDxpHelper helper = new LJDxpHelper { Model = "Color MFP M575", DeviceSku = "CD644A" };
         helper.setEnumerateClientDeviceList(new InjectedList { Address = "" });
-        Assert.Equal("", Launch(helper, "/prfn", "Injected", "/LaunchSureSupply"));
+        Assert.Equal("", Launch(helper, "/prfn", "Injected", "/prod", "X", "/LaunchSureSupply"));
         Assert.Equal("", helper.Model);
     }
 
