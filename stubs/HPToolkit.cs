@@ -28,8 +28,6 @@ namespace Com.HP.App.HPToolkit.HPDevice
     {
         public string FriendlyName { get; set; }
 
-        public string DriverName { get; set; }
-
         public string Address { get; set; }
 
         public Guid DevGuid { get; } = Guid.NewGuid();

@@ -42,7 +42,6 @@ namespace Com.HP.IPG.InstanceFinderLib
                 devices.Add(new ClientDevice
                 {
                     FriendlyName = fields[0],
-                    DriverName = fields[1],
                     Address = address.Length > 0 ? new Uri(listUri, address).AbsoluteUri : ""
                 });
             }
