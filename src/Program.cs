@@ -219,7 +219,7 @@ namespace Com.HP.IPG.LJDxpHelper
                 int index = Array.IndexOf(args, "/prfn");
                 if ((index >= 0) && (index < argsLength) && ((index + 1) < argsLength))
                 {
-                   rtn = (string)(args.GetValue(index + 1));
+                   rtn = args[index + 1];
                    HPDebug.DebugOutput.Write("LJDxpHelper Main: args prfn = {0}", DebugArgs,
                        rtn);
                 }
@@ -239,7 +239,7 @@ namespace Com.HP.IPG.LJDxpHelper
                 int index = Array.IndexOf(args, "/prod");
                 if ((index >= 0) && (index < argsLength) && ((index + 1) < argsLength))
                 {
-                    rtn = (string)(args.GetValue(index + 1));
+                    rtn = args[index + 1];
                     HPDebug.DebugOutput.Write("LJDxpHelper Main: args prod = {0}", DebugArgs,
                         rtn);
                 }
