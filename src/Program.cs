@@ -193,7 +193,6 @@ namespace Com.HP.IPG.LJDxpHelper
                 _drivername = GetDrivername(args);
 
                 // check for LaunchSureSupply
-                iArg = -1;
                 // The flag can be anywhere in args. Launch reads /prfn and /prod first and stores
                 // them, whether or not this flag is present.
                 iArg = Array.IndexOf(args, "/LaunchSureSupply");
